@@ -15,7 +15,7 @@ namespace Assets.Scripts
 
             int ms_minutes = (int)(ms / 1000f / 60f);
             int ms_seconds = (int)(ms / 1000f % 60f);
-            int ms_hundreths = (int)(((ms / 1000f) - (int)(ms / 1000f)) * 100);
+            int ms_hundreths = ms % 1000 / 10;
 
             return string.Format("{0:00}:{1:00}:{2:00}", ms_minutes, ms_seconds, ms_hundreths);
         }

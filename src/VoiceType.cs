@@ -1,0 +1,11 @@
+public enum VoiceType
+{
+    Silence,
+    JumpSuccess,
+    JumpFail,
+    Impact,
+    ImpaleNonLethal,
+    ImpaleLethal,
+    ScreamShort,
+    ScreamLong
+}
