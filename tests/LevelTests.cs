@@ -116,15 +116,20 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void AJumpFromAWallJumpableGetsTheAssistAfterTheFallIsCancelled()
+    public void WaterCountsAsGroundAndAWallJumpableGivesTheAssist()
     {
         StartLevel("Level_1");
+        Rigidbody body = Body.GetComponent<Rigidbody>();
+        Body.SetWaterState_Feet(true);
+        Frames(1, KeyCode.UpArrow);
+        Assert.Equal(20f, body.velocity.y);
+        Assert.Equal(1, Body.JumpCount);
+
+        Body.SetWaterState_Feet(false);
+        Frames(15);
         Named("Floor").AddComponent<WallJumpable>();
         Touch(Object.FindObjectOfType<CollisionChecker>(), Named("Floor").GetComponent<Collider>());
-        Frames(1, KeyCode.D);
-        Rigidbody body = Body.GetComponent<Rigidbody>();
         body.velocity = new Vector3(1, -5, 0);
-
         Frames(1, KeyCode.UpArrow);
         Assert.Equal(24f, body.velocity.y);
         Assert.Equal(1f, body.velocity.x);

@@ -133,7 +133,8 @@ namespace UnityEngine
     public static class Random
     {
         static readonly System.Random random = new System.Random();
-        public static float Range(float min, float max) { return min + (float)random.NextDouble() * (max - min); }
+        // Both ends can come out, as in Unity.
+        public static float Range(float min, float max) { return min + random.Next(0x1000001) / (float)0x1000000 * (max - min); }
         public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
         public static float RandomRange(float min, float max) { return Range(min, max); }
     }
