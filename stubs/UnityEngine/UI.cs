@@ -1,5 +1,4 @@
 // Stand-in for Unity's UI (UnityEngine.UI, UnityEngine.Events): graphics and controls holding their state.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
