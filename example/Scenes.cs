@@ -29,14 +29,13 @@ public static class Scenes
     }
 
     /// <summary>Sets serialized fields, public or not, as the scene file would.</summary>
-    static T Set<T>(T target, params object[] namesAndValues)
+    static void Set(object target, params object[] namesAndValues)
     {
         for (int i = 0; i < namesAndValues.Length; i += 2)
         {
             target.GetType().GetField((string)namesAndValues[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .SetValue(target, namesAndValues[i + 1]);
         }
-        return target;
     }
 
     static FMODUnity.StudioEventEmitter Emitter(GameObject go, string eventPath, params string[] parameters)
