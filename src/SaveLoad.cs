@@ -44,13 +44,19 @@ public static class SaveLoad {
                                                             (l.Value.HiddenTokenBadge ? 1 : 0)));
     }
 
-    static LevelSave GetLevel(int levelNumber) {
-        if (levels == null) {
-            Load();
-        }
+    static Dictionary<int, LevelSave> Levels {
+        get {
+            if (levels == null) {
+                Load();
+            }
 
+            return levels;
+        }
+    }
+
+    static LevelSave GetLevel(int levelNumber) {
         LevelSave level;
-        if (!levels.TryGetValue(levelNumber, out level)) {
+        if (!Levels.TryGetValue(levelNumber, out level)) {
             level = new LevelSave();
             levels[levelNumber] = level;
         }
@@ -91,8 +97,7 @@ public static class SaveLoad {
     }
 
     public static int GetBadgeCount() {
-        GetLevel(0);
-        return levels.Values.Sum(l => (l.Record_ms >= 0 ? 1 : 0) + (l.TimeAttackBadge ? 1 : 0) + (l.HiddenTokenBadge ? 1 : 0));
+        return Levels.Values.Sum(l => (l.Record_ms >= 0 ? 1 : 0) + (l.TimeAttackBadge ? 1 : 0) + (l.HiddenTokenBadge ? 1 : 0));
     }
 
     public static void DeleteSaveData() {

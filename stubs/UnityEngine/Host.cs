@@ -75,7 +75,7 @@ namespace UnityEngine
             Input.Next(keys);
             foreach (MonoBehaviour b in Behaviours().Where(b => !b.started))
             {
-                if (!Live(b) || b.started) continue;
+                if (!Live(b)) continue;
                 b.started = true;
                 Invoke(b, "Start", null);
             }
