@@ -247,9 +247,10 @@ public class LevelGoal : MonoBehaviour
         if (!endTransitionStarted)
         {
             // Searches from the root so a hit on any child collider of the player still counts.
-            player = col.transform.root.GetComponentInChildren<Player>();
-            if (player != null)
+            Player enteringPlayer = col.transform.root.GetComponentInChildren<Player>();
+            if (enteringPlayer != null)
             {
+                player = enteringPlayer;
                 endTransitionStarted = true;
 
                 ragdoll = player.Ragdoll;
@@ -330,13 +331,13 @@ public class LevelGoal : MonoBehaviour
     }
 
     /// <summary>
-    /// Restarts the looping emitter with the saved sound volume and the pitch and End parameters at
-    /// zero.
+    /// Restarts the looping emitter with the saved sound volume times MasterVolume and the pitch and
+    /// End parameters at zero.
     /// </summary>
     void ResetAudioEmitter()
     {
         audioEmitter.Stop();
-        audioEmitter.SetParameter("Volume", PlayerPrefs.GetFloat("soundvolume"));
+        audioEmitter.SetParameter("Volume", PlayerPrefs.GetFloat("soundvolume") * MasterVolume);
         audioEmitter.SetParameter("Parameter 1", 0);
         audioEmitter.SetParameter("End", 0);
         audioEmitter.Play();

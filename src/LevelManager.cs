@@ -43,16 +43,16 @@ public static class LevelManager {
         new Level(30, 55000, 45),
 
         //World 4
-        new Level(31, 14000, 30),
-        new Level(32, 33000, 31),
-        new Level(33, 30000, 32),
-        new Level(34, 38000, 35),
-        new Level(35, 28000, 36),
-        new Level(36, 35000, 38),
-        new Level(37, 43000, 40),
-        new Level(38, 32000, 41),
-        new Level(39, 27000, 42),
-        new Level(40, 55000, 45)
+        new Level(31, 14000, 50),
+        new Level(32, 33000, 51),
+        new Level(33, 30000, 52),
+        new Level(34, 38000, 55),
+        new Level(35, 28000, 56),
+        new Level(36, 35000, 58),
+        new Level(37, 43000, 60),
+        new Level(38, 32000, 61),
+        new Level(39, 27000, 62),
+        new Level(40, 55000, 65)
     };
 
     ///<Summary>

@@ -515,11 +515,11 @@ public class MenuManager : MonoBehaviour
         // The world panels are assigned only for worlds 1 to 5; any other number leaves panel null
         // and throws below.
         GameObject panel = null;
-        // Panel 5 is not switched off here, so it can stay visible together with another world.
         WorldPanel_1.SetActive(false);
         WorldPanel_2.SetActive(false);
         WorldPanel_3.SetActive(false);
         WorldPanel_4.SetActive(false);
+        WorldPanel_5.SetActive(false);
         CurrentSelectedWorld = worldNumber;
         WorldDecrementButton.gameObject.SetActive(true);
         WorldIncrementButton.gameObject.SetActive(true);
@@ -655,11 +655,11 @@ public class MenuManager : MonoBehaviour
             // load the level itself
             if (MusicManager.Instance.fullGameUnlocked == 1.3f || SelectedLevelButton.LevelSceneIndex <= 10)
             {
-                ScreenFader.Instance.FadeOutToScene(FadeOutStartTime, FadeOutStartTime, "Level_" + SelectedLevelButton.LevelSceneIndex);
+                ScreenFader.Instance.FadeOutToScene(FadeOutStartTime, FadeOutDuration, "Level_" + SelectedLevelButton.LevelSceneIndex);
             }
             else
             {
-                ScreenFader.Instance.FadeOutToScene(FadeOutStartTime, FadeOutStartTime, "Menu");
+                ScreenFader.Instance.FadeOutToScene(FadeOutStartTime, FadeOutDuration, "Menu");
             }
 
             // fade out the menu music slowly with the level transition out

@@ -682,7 +682,8 @@ public class Player : MonoBehaviour {
 		Ragdoll.GetComponent<Rigidbody>().isKinematic = false;
 		GetComponent<Rigidbody>().isKinematic = true;
 		// Both the root body and the centre body are frozen, and movementStarted is cleared. A
-		// restart must go through first input again to unfreeze them.
+		// restart unfreezes the centre body in DeactivateRagdollMode; the root body waits for the
+		// first input again.
 		CenterRigidBody.isKinematic = true;
 		movementStarted = false;
 
@@ -707,6 +708,7 @@ public class Player : MonoBehaviour {
 		
 		Ragdoll.GetComponent<Rigidbody>().isKinematic = true;
 		GetComponent<Rigidbody>().isKinematic = false;
+		CenterRigidBody.isKinematic = false;
 
 		PlayerCamera.Instance.target = CameraTarget;
 	}

@@ -185,6 +185,8 @@ public class LevelTests : GameTest
     public void KillSwapsToTheRagdollReportsTheDeathAndRestarts()
     {
         StartLevel("Level_3");
+        // A centre body apart from the root body, as the game's player has.
+        Body.CenterRigidBody = new GameObject("Center").AddComponent<Rigidbody>();
         Frames(10, KeyCode.D);
         Body.Chest.transform.position = new Vector3(1, 2, 0);
         Body.Kill(2f, VoiceType.ScreamLong, DeathType.Drowning);
@@ -207,6 +209,9 @@ public class LevelTests : GameTest
         Assert.True(Body.Alive);
         Assert.Equal("00:00:00", Text("TimeText"));
         Assert.Equal(LayerMask.NameToLayer("Default"), Body.gameObject.layer);
+        Body.CenterRigidBody.angularVelocity = Vector3.zero;
+        Frames(1, KeyCode.D);
+        Assert.True(Body.CenterRigidBody.angularVelocity.z < 0);
     }
 
     [Fact]
@@ -397,6 +402,17 @@ public class LevelTests : GameTest
         Frames(1, KeyCode.R);
         FinishLevel(30);
         Assert.True(Get<Button>(Game, "NextLevelButton").interactable);
+
+        // 45 badges open level 30; World 4 asks for more than World 3 did.
+        for (int level = 1; level <= 15; level++)
+        {
+            SaveLoad.SaveLevelTimeRecord_ms(level, 2000);
+            SaveLoad.SaveLevelTimeAttackBadge(level);
+            SaveLoad.SaveLevelHiddenTokenBadge(level);
+        }
+        StartLevel("Level_30");
+        FinishLevel(30);
+        Assert.False(Get<Button>(Game, "NextLevelButton").interactable);
 
         StartLevel("Level_40");
         Assert.False(Active(Game, "NextLevelButton"));

@@ -219,7 +219,8 @@ public class MenuTests : GameTest
         Frames(1);
         Assert.All(Object.FindObjectsOfType<AudioSource>(), source => Assert.Equal(0.3f, source.volume));
         Assert.Equal(0.3f, Object.FindObjectOfType<Player>().GetComponent<StudioEventEmitter>().Parameters["Volume"]);
-        Assert.Equal(0.3f, Object.FindObjectOfType<LevelGoal>().GetComponent<StudioEventEmitter>().Parameters["Volume"]);
+        // The portal scales it by its MasterVolume, 0.75.
+        Assert.Equal(0.3f * 0.75f, Object.FindObjectOfType<LevelGoal>().GetComponent<StudioEventEmitter>().Parameters["Volume"]);
     }
 
     [Fact]
