@@ -106,8 +106,6 @@ public class GameManager : MonoBehaviour {
             // level 0.
             LevelNumber = Int32.Parse(SceneManager.GetActiveScene().name.Remove(0, 6));
             worldNumber = LevelManager.GetLevelWorld(LevelNumber);
-            int lastLevelConnected =
-                LevelManager.GetLevelWorld(PlayerPrefs.HasKey("lastlevel") ? PlayerPrefs.GetInt("lastlevel") : 0);
         }
         catch {
             // Level 0 is the menu entry in LevelManager.Levels, so a scene with a non-level name
@@ -195,7 +193,7 @@ public class GameManager : MonoBehaviour {
         player.transform.position = playerSpawn.transform.position + playerSpawn.SpawnOffset;
         player.transform.eulerAngles = Vector3.zero;
         // The spawn transform is applied before OnRestart.
-        player.GetComponent<Player>().OnRestart();
+        player.OnRestart();
         FindObjectOfType<LevelGoal>().Reset();
         FindObjectOfType<HiddenToken>().Reset();
         TokenImage.gameObject.SetActive(false);
@@ -243,7 +241,7 @@ public class GameManager : MonoBehaviour {
             resettableObj.SetActive(true);
         }
 
-        PlayerCamera.Instance.target = player.GetComponent<Player>().CameraTarget;
+        PlayerCamera.Instance.target = player.CameraTarget;
 
         GamePanel.SetActive(true);
         PauseMenuPanel.SetActive(false);
@@ -361,7 +359,7 @@ public class GameManager : MonoBehaviour {
 
                 Dictionary<string, object> dicA = new Dictionary<string, object>();
                 dicA.Add("BadgeCompletion", LevelNumber);
-                AnalyticsResult resultA = Analytics.CustomEvent("BadgeAchieve", dicA);
+                Analytics.CustomEvent("BadgeAchieve", dicA);
             }
             else {
                 RecordStatusText.text = "新纪录!" + '\n' + "-" +
@@ -399,7 +397,7 @@ public class GameManager : MonoBehaviour {
 
             Dictionary<string, object> dicB = new Dictionary<string, object>();
             dicB.Add("BadgeTimeAttack", LevelNumber);
-            AnalyticsResult resultB = Analytics.CustomEvent("BadgeAchieve", dicB);
+            Analytics.CustomEvent("BadgeAchieve", dicB);
         }
         else {
             // Don't set the time attack badge
@@ -419,7 +417,7 @@ public class GameManager : MonoBehaviour {
 
             Dictionary<string, object> dicC = new Dictionary<string, object>();
             dicC.Add("BadgeHiddenToken", LevelNumber);
-            AnalyticsResult resultC = Analytics.CustomEvent("BadgeAchieve", dicC);
+            Analytics.CustomEvent("BadgeAchieve", dicC);
         }
         else {
             // Don't set the hidden token badge
@@ -482,8 +480,8 @@ public class GameManager : MonoBehaviour {
         Vector2 ViewportPosition = Camera.main.WorldToViewportPoint(TokenObj_WorldPos);
         Vector2 TokenObj_ScreenPosition =
             new Vector2(
-                ViewportPosition.x * UI_Transform.sizeDelta.x - UI_Transform.sizeDelta.x * 1f,
-                ViewportPosition.y * UI_Transform.sizeDelta.y - UI_Transform.sizeDelta.y * 1f);
+                ViewportPosition.x * UI_Transform.sizeDelta.x - UI_Transform.sizeDelta.x,
+                ViewportPosition.y * UI_Transform.sizeDelta.y - UI_Transform.sizeDelta.y);
 
         TokenImage.gameObject.SetActive(true);
 
