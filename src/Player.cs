@@ -215,7 +215,7 @@ public class Player : MonoBehaviour {
 	#region main functions
 	private void Start() {
 		// Cached once, so editing the curve at runtime does not change the drowning limit.
-		drownDeathTime = ExtensionMethods.Duration(DrownTimeVsBubbleEmitRate);
+		drownDeathTime = DrownTimeVsBubbleEmitRate.Duration();
 		soundEffectsVolume = PlayerPrefs.GetFloat("soundvolume");
 	}
 
@@ -359,7 +359,7 @@ public class Player : MonoBehaviour {
 		// The spawn interval is the inverse of the curve's rate. A rate of 4 spawns a bubble every
 		// 0.25 s. A rate of 0 gives an infinite interval, so no bubbles spawn.
 		if (bubbleTimer > 1f / bubbleRate) {
-			GameObject newBubble = Instantiate(BubblePrefab, Head.transform.position, Quaternion.identity) as GameObject;
+			GameObject newBubble = Instantiate(BubblePrefab, Head.transform.position, Quaternion.identity);
 			float newSize = UnityEngine.Random.RandomRange(BubbleMinSize, BubbleMaxSize);
 			newBubble.transform.localScale = Vector3.one * newSize;
 
@@ -827,7 +827,7 @@ public class Player : MonoBehaviour {
 
 	IEnumerator<float> DoVoiceVolumeCurve(AnimationCurve curve) {
 		float timeElapsed = 0f;
-		float curveDuration = ExtensionMethods.Duration(curve);
+		float curveDuration = curve.Duration();
 
 		// The loop ends once the elapsed time reaches the curve's length. A 2 s curve runs for
 		// about 120 frames at 60 fps.
