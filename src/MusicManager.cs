@@ -119,10 +119,10 @@ public class MusicManager : MonoBehaviour
     /// Scales the curve by the saved volume each frame; e.g. volume 0.8 and a curve value of 0.5
     /// gives 0.4. The loop body always runs at least once, even for a zero-length curve.
     /// </summary>
-    IEnumerator<float> CurveVolume(FMODUnity.StudioEventEmitter EE, AnimationCurve curve, bool stopAtZero)
+    IEnumerator<float> CurveVolume(FMODUnity.StudioEventEmitter emitter, AnimationCurve curve, bool stopAtZero)
     {
         float timeElapsed = 0;
-        float evaluationTime = 0;
+        float volume = 0;
         float curveDuration = curve.Duration();
 
         float startingVolume = PlayerPrefs.GetFloat("musicvolume");
@@ -132,8 +132,8 @@ public class MusicManager : MonoBehaviour
             timeElapsed += Time.deltaTime;
             // Evaluated at the raw elapsed time, so the curve's keys must start at time 0 for the
             // fade to begin at full volume.
-            evaluationTime = curve.Evaluate(timeElapsed) * startingVolume;
-            EE.Params[0].Value = evaluationTime;
+            volume = curve.Evaluate(timeElapsed) * startingVolume;
+            emitter.Params[0].Value = volume;
 
             yield return 0;
         }
@@ -141,7 +141,7 @@ public class MusicManager : MonoBehaviour
 
         if (stopAtZero)
         {
-            EE.Stop();
+            emitter.Stop();
         }
     }
 
@@ -175,13 +175,13 @@ public class MusicManager : MonoBehaviour
         currentPlayingMusic = (Music)worldNumber;
     }
 
-    IEnumerator<float> StartWorldMusic(FMODUnity.StudioEventEmitter EE)
+    IEnumerator<float> StartWorldMusic(FMODUnity.StudioEventEmitter emitter)
     {
-        EE.Params[0].Value = PlayerPrefs.GetFloat("musicvolume");
+        emitter.Params[0].Value = PlayerPrefs.GetFloat("musicvolume");
 
         yield return 0;
 
-        EE.Play();
+        emitter.Play();
     }
 
     public void FadeOutMusic_World(int worldNumber)
