@@ -558,7 +558,7 @@ public class MenuManager : MonoBehaviour
             Debug.LogError("unlocked");
             // The first button of a world has index (world - 1) * 10 + 1, e.g. 21 for world 3;
             // indexing [0] throws if the panel holds no such button.
-            var firstButton = panel.GetComponentsInChildren<LevelButton>().ToList().Where(l => l.LevelSceneIndex == ((CurrentSelectedWorld - 1) * 10) + 1).ToList()[0];
+            var firstButton = panel.GetComponentsInChildren<LevelButton>().Where(l => l.LevelSceneIndex == ((CurrentSelectedWorld - 1) * 10) + 1).ToList()[0];
             SetSelectedLevelButton(firstButton);
             LockOverlayPanel.gameObject.SetActive(false);
         }

@@ -32,7 +32,7 @@ public class ScreenFader : MonoBehaviour
         FadeImage = GetComponent<Image>();
 
         // Starts fully black so the first frame is covered until FadeIn runs.
-        FadeImage.color = Color.black; ;
+        FadeImage.color = Color.black;
     }
 
     // Use this for initialization
